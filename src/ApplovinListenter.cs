@@ -1,0 +1,25 @@
+using ADExternalHandleDef;
+using UnityEngine;
+
+/// <summary>
+/// Receives SDK messages by method name; onAppLovinEventReceived must keep this exact name.
+/// </summary>
+public class ApplovinListenter : MonoBehaviour
+{
+    internal calleeStr2Void _calleeAdListener;
+
+    public void AddAdListenter(calleeStr2Void adListener)
+    {
+        // Adds to the delegate without removing anything, so disposed units stay subscribed and
+        // registering twice calls twice.
+        _calleeAdListener = (calleeStr2Void)System.Delegate.Combine(_calleeAdListener, adListener);
+    }
+
+    public void onAppLovinEventReceived(string ev)
+    {
+        if (_calleeAdListener != null)
+        {
+            _calleeAdListener(ev);
+        }
+    }
+}
