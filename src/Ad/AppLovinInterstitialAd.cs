@@ -38,8 +38,7 @@ namespace Ad
 
         private bool HasAdZone()
         {
-            // Substring(0, 4) throws when the key is shorter than four characters but not empty.
-            return !string.IsNullOrEmpty(_key) && _key.Substring(0, 4) != "null";
+            return !string.IsNullOrEmpty(_key) && !_key.StartsWith("null", System.StringComparison.Ordinal);
         }
 
         private bool HasPreloadedInterstitial()

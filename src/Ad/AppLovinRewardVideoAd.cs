@@ -34,8 +34,7 @@ namespace Ad
 
         private bool HasAdZone()
         {
-            // Throws for non-empty keys shorter than four characters.
-            return !string.IsNullOrEmpty(_key) && _key.Substring(0, 4) != "null";
+            return !string.IsNullOrEmpty(_key) && !_key.StartsWith("null", System.StringComparison.Ordinal);
         }
 
         private void LoadRewardVideo()
