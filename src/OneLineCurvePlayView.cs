@@ -146,6 +146,7 @@ public class OneLineCurvePlayView : MonoBehaviour
         DestroyAllPoint();
         DestroyAllCurve();
         DestroyAllArrow();
+        DestroyAllEffect();
     }
 
     public void SetController(OneLineCurveController controller)
