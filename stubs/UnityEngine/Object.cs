@@ -202,14 +202,12 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; private set; }
-        public static float deltaTime { get; private set; }
         public static int frameCount { get; private set; }
 
         /// <summary>Stand-in only: advances game time by one step, then runs Update of every active
         /// behaviour and the coroutines that are due, in Unity's order.</summary>
         public static void RunFrame(float step = 1f / 60)
         {
-            deltaTime = step;
             time += step;
             frameCount++;
             foreach (GameObject go in GameObject.scene.ToList())

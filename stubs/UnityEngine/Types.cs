@@ -144,7 +144,7 @@ namespace UnityEngine
             }
             if (typeof(T) == typeof(TextAsset))
             {
-                return new TextAsset { name = Path.GetFileNameWithoutExtension(file), text = File.ReadAllText(file) } as T;
+                return new TextAsset { text = File.ReadAllText(file) } as T;
             }
             GameObject prefab = new GameObject(Path.GetFileNameWithoutExtension(file), true);
             foreach (string line in File.ReadAllLines(file).Where(l => l.Trim() != ""))
