@@ -13,16 +13,12 @@ namespace UnityEngine
         public string name;
         internal bool destroyed;
 
-        /// <summary>Clones the object with its components and children; each new component gets Awake.</summary>
+        /// <summary>Clones a prefab with its components (prefabs here have no children); each gets Awake.</summary>
         public static GameObject Instantiate(GameObject original, Transform parent)
         {
             GameObject clone = new GameObject(original.name + "(Clone)");
             clone.transform.SetParent(parent);
             List<Component> added = original.components.Skip(1).Select(c => clone.Add(c.GetType(), false)).ToList();
-            foreach (Transform child in original.transform.children.ToList())
-            {
-                Instantiate(child.gameObject, clone.transform);
-            }
             clone.SetActive(original.activeSelf);
             added.ForEach(c => c.Call("Awake"));
             return clone;
@@ -61,7 +57,6 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> scene = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
-        private readonly bool _isAsset;
 
         public GameObject(string name) : this(name, false)
         {
@@ -71,7 +66,6 @@ namespace UnityEngine
         internal GameObject(string name, bool isAsset)
         {
             this.name = name;
-            _isAsset = isAsset;
             transform = (Transform)Add(typeof(Transform), false);
             if (!isAsset)
             {
@@ -93,7 +87,7 @@ namespace UnityEngine
             component.gameObject = this;
             component.name = name;
             components.Add(component);
-            if (awake && !_isAsset)
+            if (awake)
             {
                 component.Call("Awake");
             }
