@@ -10,9 +10,13 @@ public class ApplovinListenter : MonoBehaviour
 
     public void AddAdListenter(calleeStr2Void adListener)
     {
-        // Adds to the delegate without removing anything, so disposed units stay subscribed and
-        // registering twice calls twice.
+        // Adds to the delegate, so registering twice calls twice.
         _calleeAdListener = (calleeStr2Void)System.Delegate.Combine(_calleeAdListener, adListener);
+    }
+
+    public void RemoveAdListenter(calleeStr2Void adListener)
+    {
+        _calleeAdListener = (calleeStr2Void)System.Delegate.Remove(_calleeAdListener, adListener);
     }
 
     public void onAppLovinEventReceived(string ev)

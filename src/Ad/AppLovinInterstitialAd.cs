@@ -8,10 +8,13 @@ namespace Ad
     /// </summary>
     internal class AppLovinInterstitialAd : ADUnitBase
     {
+        private ApplovinListenter _appLovinListenter;
+
         public static AppLovinInterstitialAd GenUint(AdUnitRawData info, ApplovinListenter appLovinListenter)
         {
             AppLovinInterstitialAd appLovinInterstitialAd = new AppLovinInterstitialAd();
             appLovinInterstitialAd.Init(info);
+            appLovinInterstitialAd._appLovinListenter = appLovinListenter;
             if (appLovinListenter != null)
             {
                 appLovinListenter.AddAdListenter(new calleeStr2Void(appLovinInterstitialAd.OnApplovinAdEvent));
@@ -21,6 +24,10 @@ namespace Ad
 
         internal override void Dispose()
         {
+            if (_appLovinListenter != null)
+            {
+                _appLovinListenter.RemoveAdListenter(new calleeStr2Void(OnApplovinAdEvent));
+            }
             base.Dispose();
         }
 

@@ -10,6 +10,7 @@ namespace Ad
     internal class AppLovinRewardVideoAd : ADUnitBase
     {
         internal calleeBool2Void calleeVideoStateChange;
+        private ApplovinListenter _appLovinListenter;
 
         public static AppLovinRewardVideoAd GenUint(AdUnitRawData info, ApplovinListenter appLovinListenter)
         {
@@ -18,6 +19,7 @@ namespace Ad
             // Copies the shared callback once at creation; changing ADUtil's callback later does
             // not reach units already made.
             appLovinRewardVideoAd.calleeVideoStateChange = ADUtil.calleeVideoStateChange;
+            appLovinRewardVideoAd._appLovinListenter = appLovinListenter;
             if (appLovinListenter != null)
             {
                 appLovinListenter.AddAdListenter(new calleeStr2Void(appLovinRewardVideoAd.OnApplovinAdEvent));
@@ -29,6 +31,10 @@ namespace Ad
         {
             // Cleared before the base dispose so that no late SDK event calls back into the game.
             calleeVideoStateChange = null;
+            if (_appLovinListenter != null)
+            {
+                _appLovinListenter.RemoveAdListenter(new calleeStr2Void(OnApplovinAdEvent));
+            }
             base.Dispose();
         }
 
