@@ -31,7 +31,7 @@ public class OneLineCurvePlayView : MonoBehaviour
     private GameObject _pointEffect;
     private GameObject _failPointEffect;
 
-    private OneLineCurveController _conllerOneLineCurve;
+    private OneLineCurveController _controllerOneLineCurve;
 
     /// <summary>
     /// Runs again after every sorting pass, so anything that caches renderers can pick up the new
@@ -151,7 +151,7 @@ public class OneLineCurvePlayView : MonoBehaviour
 
     public void SetController(OneLineCurveController controller)
     {
-        _conllerOneLineCurve = controller;
+        _controllerOneLineCurve = controller;
     }
 
     /// <summary>
@@ -298,21 +298,21 @@ public class OneLineCurvePlayView : MonoBehaviour
             }
             if (_modelOneLineCurve.CheckCurveDrawComplete(curveIndex, t, isReverse) == false)
             {
-                _conllerOneLineCurve.UpdateDrawingCurve(curveIndex, t, isReverse);
+                _controllerOneLineCurve.UpdateDrawingCurve(curveIndex, t, isReverse);
                 break;
             }
 
             OneLineCurveCurveData curveData = _modelOneLineCurve.levelData.lstCurve[curveIndex];
-            _conllerOneLineCurve.AddDrawCurve(curveIndex, isReverse);
+            _controllerOneLineCurve.AddDrawCurve(curveIndex, isReverse);
 
             // The pen ends at point1 when the curve was traced in reverse, otherwise at point2.
             // That end becomes the next start point.
             int pointIndex = _modelOneLineCurve.lstAllPoint.IndexOf(isReverse ? curveData.point1 : curveData.point2);
-            _conllerOneLineCurve.SetCurrStartPoint(pointIndex);
+            _controllerOneLineCurve.SetCurrStartPoint(pointIndex);
 
             // Clears the partial curve after committing it, so the old partial stroke is not drawn
             // on top of the committed one.
-            _conllerOneLineCurve.UpdateDrawingCurve(-1, -1, false);
+            _controllerOneLineCurve.UpdateDrawingCurve(-1, -1, false);
 
             if (_modelOneLineCurve.CheckComplete())
             {
@@ -328,7 +328,7 @@ public class OneLineCurvePlayView : MonoBehaviour
         GamePlayMonitor.CompleteGame();
         // Passing -1 clears the start point. Touch handlers then ignore input, and
         // OnCurrStartPointChange returns early.
-        _conllerOneLineCurve.SetCurrStartPoint(-1);
+        _controllerOneLineCurve.SetCurrStartPoint(-1);
     }
 
     private void RefreshDrawingCurveT()
@@ -574,13 +574,13 @@ public class OneLineCurvePlayView : MonoBehaviour
                 {
                     _drawingCurve.GetComponent<CurveRenderer>().SetSegment2d((Segment2d)curveModel.curve, t, tipData.isReverse);
                 }
-                _conllerOneLineCurve.UpdateDrawingCurve(tipData.curveIndex, t, tipData.isReverse);
+                _controllerOneLineCurve.UpdateDrawingCurve(tipData.curveIndex, t, tipData.isReverse);
             }, tipData.isReverse ? 0 : 1, 0.5f).SetEase(Ease.Linear).SetTarget(this).OnComplete(() =>
             {
-                _conllerOneLineCurve.AddDrawCurve(tipData.curveIndex, tipData.isReverse);
+                _controllerOneLineCurve.AddDrawCurve(tipData.curveIndex, tipData.isReverse);
 
                 int pointIndex = _modelOneLineCurve.lstAllPoint.IndexOf(tipData.isReverse ? curveData.point1 : curveData.point2);
-                _conllerOneLineCurve.SetCurrStartPoint(pointIndex);
+                _controllerOneLineCurve.SetCurrStartPoint(pointIndex);
             });
             // The wait matches the 0.5 s tween, so each curve is committed before the next tip
             // step starts from the new start point.
@@ -596,7 +596,7 @@ public class OneLineCurvePlayView : MonoBehaviour
         {
             parent.touchable = true;
         }
-        _conllerOneLineCurve.UpdateDrawingCurve(-1, -1, false);
+        _controllerOneLineCurve.UpdateDrawingCurve(-1, -1, false);
         _drawingCurve.SetActive(false);
     }
 
@@ -636,7 +636,7 @@ public class OneLineCurvePlayView : MonoBehaviour
             {
                 _drawingCurve.GetComponent<CurveRenderer>().SetSegment2d((Segment2d)curveModel.curve, t, drawModel.isReverse);
             }
-            _conllerOneLineCurve.UpdateDrawingCurve(drawModel.curveIndex, t, drawModel.isReverse);
+            _controllerOneLineCurve.UpdateDrawingCurve(drawModel.curveIndex, t, drawModel.isReverse);
         }, drawModel.isReverse ? 1 : 0, 0.5f).SetEase(Ease.Linear).SetTarget(this);        
         yield return new WaitForSeconds(0.5F);
 
@@ -664,7 +664,7 @@ public class OneLineCurvePlayView : MonoBehaviour
             }
             if (nearestPoint != -1)
             {
-                _conllerOneLineCurve.SetCurrStartPoint(nearestPoint);
+                _controllerOneLineCurve.SetCurrStartPoint(nearestPoint);
             }
         }
 
@@ -793,7 +793,7 @@ public class OneLineCurvePlayView : MonoBehaviour
         {
             var tipData = _modelOneLineCurve.levelData.lstTip[0];
             OneLineCurveCurveData curveData = _modelOneLineCurve.levelData.lstCurve[tipData.curveIndex];
-            _conllerOneLineCurve.SetCurrStartPoint(_modelOneLineCurve.lstAllPoint.IndexOf(tipData.isReverse ? curveData.point2 : curveData.point1));
+            _controllerOneLineCurve.SetCurrStartPoint(_modelOneLineCurve.lstAllPoint.IndexOf(tipData.isReverse ? curveData.point2 : curveData.point1));
         }
         _coroutineAutoDraw = StartCoroutine(AutoDrawCurve());
     }
