@@ -13,7 +13,7 @@ namespace Ad
         internal bool isAvaiable;
         internal calleeStr2Void calleeAdEvent;
 
-        protected void InitUint(AdUnitRawData info)
+        protected void InitUnit(AdUnitRawData info)
         {
             code = info.code;
             _key = info.key;

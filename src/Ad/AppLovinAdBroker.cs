@@ -19,13 +19,13 @@ namespace Ad
             switch (info.adType)
             {
                 case AD_TYPE.BANNER:
-                    return AppLovinBannerView.GenUint(info);
+                    return AppLovinBannerView.GenUnit(info);
                 case AD_TYPE.INTERSTITIAL:
-                    return AppLovinInterstitialAd.GenUint(info, _appLovinListenter);
+                    return AppLovinInterstitialAd.GenUnit(info, _appLovinListenter);
                 case AD_TYPE.NATIVE:
                     return null;
                 case AD_TYPE.VIDEO:
-                    return AppLovinRewardVideoAd.GenUint(info, _appLovinListenter);
+                    return AppLovinRewardVideoAd.GenUnit(info, _appLovinListenter);
                 case AD_TYPE.NATIVE_INTERSTITIAL:
                     return null;
             }

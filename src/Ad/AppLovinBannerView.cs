@@ -7,7 +7,7 @@ namespace Ad
     /// </summary>
     internal class AppLovinBannerView : ADUnitBase
     {
-        public static AppLovinBannerView GenUint(AdUnitRawData info)
+        public static AppLovinBannerView GenUnit(AdUnitRawData info)
         {
             AppLovinBannerView appLovinBannerView = new AppLovinBannerView();
             appLovinBannerView.Init(info);
@@ -45,7 +45,7 @@ namespace Ad
 
         private void Init(AdUnitRawData info)
         {
-            InitUint(info);
+            InitUnit(info);
         }
     }
 }

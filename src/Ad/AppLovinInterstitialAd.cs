@@ -10,7 +10,7 @@ namespace Ad
     {
         private ApplovinListenter _appLovinListenter;
 
-        public static AppLovinInterstitialAd GenUint(AdUnitRawData info, ApplovinListenter appLovinListenter)
+        public static AppLovinInterstitialAd GenUnit(AdUnitRawData info, ApplovinListenter appLovinListenter)
         {
             AppLovinInterstitialAd appLovinInterstitialAd = new AppLovinInterstitialAd();
             appLovinInterstitialAd.Init(info);
@@ -90,7 +90,7 @@ namespace Ad
 
         private void Init(AdUnitRawData info)
         {
-            InitUint(info);
+            InitUnit(info);
             InitInterstitial();
         }
 

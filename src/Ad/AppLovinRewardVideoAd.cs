@@ -12,7 +12,7 @@ namespace Ad
         internal calleeBool2Void calleeVideoStateChange;
         private ApplovinListenter _appLovinListenter;
 
-        public static AppLovinRewardVideoAd GenUint(AdUnitRawData info, ApplovinListenter appLovinListenter)
+        public static AppLovinRewardVideoAd GenUnit(AdUnitRawData info, ApplovinListenter appLovinListenter)
         {
             AppLovinRewardVideoAd appLovinRewardVideoAd = new AppLovinRewardVideoAd();
             appLovinRewardVideoAd.Init(info);
@@ -89,7 +89,7 @@ namespace Ad
 
         private void Init(AdUnitRawData info)
         {
-            InitUint(info);
+            InitUnit(info);
             InitVideo();
         }
 
