@@ -11,12 +11,12 @@ public class ApplovinListenter : MonoBehaviour
     public void AddAdListenter(calleeStr2Void adListener)
     {
         // Adds to the delegate, so registering twice calls twice.
-        _calleeAdListener = (calleeStr2Void)System.Delegate.Combine(_calleeAdListener, adListener);
+        _calleeAdListener += adListener;
     }
 
     public void RemoveAdListenter(calleeStr2Void adListener)
     {
-        _calleeAdListener = (calleeStr2Void)System.Delegate.Remove(_calleeAdListener, adListener);
+        _calleeAdListener -= adListener;
     }
 
     public void onAppLovinEventReceived(string ev)

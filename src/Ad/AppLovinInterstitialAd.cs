@@ -1,6 +1,5 @@
 namespace Ad
 {
-    using ADExternalHandleDef;
     using UnityEngine;
 
     /// <summary>
@@ -17,7 +16,7 @@ namespace Ad
             appLovinInterstitialAd._appLovinListenter = appLovinListenter;
             if (appLovinListenter != null)
             {
-                appLovinListenter.AddAdListenter(new calleeStr2Void(appLovinInterstitialAd.OnApplovinAdEvent));
+                appLovinListenter.AddAdListenter(appLovinInterstitialAd.OnApplovinAdEvent);
             }
             return appLovinInterstitialAd;
         }
@@ -26,7 +25,7 @@ namespace Ad
         {
             if (_appLovinListenter != null)
             {
-                _appLovinListenter.RemoveAdListenter(new calleeStr2Void(OnApplovinAdEvent));
+                _appLovinListenter.RemoveAdListenter(OnApplovinAdEvent);
             }
             base.Dispose();
         }

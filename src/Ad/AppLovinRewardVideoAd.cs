@@ -22,7 +22,7 @@ namespace Ad
             appLovinRewardVideoAd._appLovinListenter = appLovinListenter;
             if (appLovinListenter != null)
             {
-                appLovinListenter.AddAdListenter(new calleeStr2Void(appLovinRewardVideoAd.OnApplovinAdEvent));
+                appLovinListenter.AddAdListenter(appLovinRewardVideoAd.OnApplovinAdEvent);
             }
             return appLovinRewardVideoAd;
         }
@@ -33,7 +33,7 @@ namespace Ad
             calleeVideoStateChange = null;
             if (_appLovinListenter != null)
             {
-                _appLovinListenter.RemoveAdListenter(new calleeStr2Void(OnApplovinAdEvent));
+                _appLovinListenter.RemoveAdListenter(OnApplovinAdEvent);
             }
             base.Dispose();
         }
