@@ -521,8 +521,7 @@ public class OneLineCurvePlayView : MonoBehaviour
         if (_pointEffect != null)
         {
             index++;
-            Renderer[] lst = _pointEffect.GetComponentsInChildren<Renderer>();
-            foreach (var r in lst)
+            foreach (var r in _pointEffect.GetComponentsInChildren<Renderer>())
             {
                 r.sortingOrder = index;
             }
@@ -530,8 +529,7 @@ public class OneLineCurvePlayView : MonoBehaviour
         if (_failPointEffect != null)
         {
             index++;
-            Renderer[] lst = _failPointEffect.GetComponentsInChildren<Renderer>();
-            foreach (var r in lst)
+            foreach (var r in _failPointEffect.GetComponentsInChildren<Renderer>())
             {
                 r.sortingOrder = index;
             }
